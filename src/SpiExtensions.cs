@@ -1,0 +1,43 @@
+using onyx_dotnet_api.Helpers;
+using FTD2XX_NET;
+using System.Runtime.CompilerServices;
+using onyx_dotnet_api.Attributes;
+
+namespace onyx_dotnet_api
+{
+    /// <summary>
+    /// Display names come from DisplayAttribute, with the member name used when SPI_Speed has none.
+    /// </summary>
+    public static class SpiExtensions
+    {
+        public static string GetDisplayName(this SPI_Speed speed)
+        {
+            var attr = (DisplayAttribute)speed
+                .GetType()
+                .GetMember(speed.ToString())[0]
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+
+            return attr == null ? speed.ToString() : attr.DisplayName;
+        }
+
+        /// <summary>
+        /// Missing attributes on polarity or phase leave that part of the text empty instead of
+        /// throwing on a null attribute.
+        /// </summary>
+        public static string GetDisplayName(this (SPI_Polarity, SPI_Phase) spiMode)
+        {
+            var (polarity, phase) = spiMode;
+            var polarityAttr = (DisplayAttribute)polarity
+                .GetType()
+                .GetMember(polarity.ToString())[0]
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+
+            var phaseAttr = (DisplayAttribute)phase
+                .GetType()
+                .GetMember(phase.ToString())[0]
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+
+            return $"Polarity: {polarityAttr?.DisplayName}, Phase: {phaseAttr?.DisplayName}";
+        }
+    }
+}
