@@ -170,7 +170,7 @@ namespace onyx_dotnet_api
             length = 0;
 
             var status = Read(header, deadline, out _);
-            responseData = header.Skip(4).ToArray();
+            responseData = header[4..];
             if (!status.IsSuccess()) return status;
 
             data = new byte[BinaryPrimitives.ReadUInt32LittleEndian(header)];
