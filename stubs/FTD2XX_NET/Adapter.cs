@@ -86,7 +86,7 @@ namespace FTD2XX_NET
                 {
                     if (_input.Count < 1) return;
                     _input.RemoveAt(0);
-                    Execute(_header[0], BitConverter.ToUInt32(_header, 4), _header.Skip(8).ToArray(), _data);
+                    Execute(_header[0], BitConverter.ToUInt32(_header, 4), _header[8..], _data);
                     _header = _data = null;
                 }
             }
