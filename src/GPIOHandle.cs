@@ -101,8 +101,6 @@ namespace onyx_dotnet_api
           */
         public Status Read(out byte mask)
         {
-            // Returns ONYX_OK with mask left at 0 if the send does not finish within 5000 ms,
-            // unlike the other commands, which return ONYX_TIMEOUT.
             lock (Device.CommandLock)
             {
                 Status status = Status.ONYX_OK;
@@ -120,6 +118,7 @@ namespace onyx_dotnet_api
                     _device.SendAck();
 
                     status = _device.WaitResponse(out var byteMessage, out var messageLength);
+                    if (!status.IsSuccess()) return status;
 
                     // A one-byte response is the pin state; any other length is decoded as a
                     // status response, so a device error lands in the return value and mask stays
@@ -128,9 +127,10 @@ namespace onyx_dotnet_api
                         mask = byteMessage[0];
                     else
                         status = (Status)BitFieldConverters.FromBytes<StatusResponse>(byteMessage).Status;
+                    return status;
                 }
-                
-                return status;
+
+                return Status.ONYX_TIMEOUT;
             }
         }
 
