@@ -168,8 +168,8 @@ namespace onyx_dotnet_api
 
         /// <summary>
         /// Exchanges length bytes with slaveNum. Null or empty dataOut is rejected before the lock
-        /// is taken. Up to 2048 bytes use one round trip. Longer requests send dataOut in 2048-byte
-        /// pieces, each its own round trip.
+        /// is taken. Up to 2048 bytes use one round trip. Longer requests send dataOut, repeated or
+        /// cut to length, in 2048-byte pieces, each its own round trip.
         /// </summary>
         public Status MasterExchange(byte slaveNum, byte[] dataOut, out byte[] dataIn, int length,
             out int exchangedByteCount, int timeoutMs = Timeouts.WriteReadTimeout)
@@ -229,7 +229,8 @@ namespace onyx_dotnet_api
                 // filled in piece order at the running offset.
                 if (length > 2048)
                 {
-                    var outArray = _device.SplitArray(dataOut, 2048);
+                    var outArray = _device.SplitArray(
+                        Enumerable.Range(0, length).Select(i => dataOut[i % dataOut.Length]).ToArray(), 2048);
                     var numberOfBytesWritten = 0;
                     dataIn = new byte[length];
 
@@ -241,6 +242,7 @@ namespace onyx_dotnet_api
                         // exchangedByteCount stays 0.
                         if (response != Status.ONYX_OK)
                             return response;
+                        count = Math.Min(count, data.Length);
                         Array.Copy(dataRead, 0, dataIn, numberOfBytesWritten, count);
                         numberOfBytesWritten += count;
                     }

@@ -40,6 +40,11 @@ namespace AdapterApi.Tests
 
             _slave.SlaveRead(10, out var received, out _);
             Assert.Equal(new byte[] { 1, 2, 3, 1, 2, 3, 1 }, received);
+
+            Assert.Equal(Status.ONYX_OK, _master.MasterExchange(0, new byte[] { 1, 2, 3 }, out _, 5000, out var count));
+            Assert.Equal(5000, count);
+            _slave.SlaveRead(5000, out received, out _);
+            Assert.Equal(Enumerable.Range(0, 5000).Select(i => (byte)(i % 3 + 1)), received);
         }
 
         [Fact]
