@@ -15,12 +15,10 @@ namespace onyx_dotnet_api
     {
         public static string GetDisplayName(this I2C_Speed speed)
         {
-            // Indexing the attribute array with [0] assumes the member carries at least one
-            // DisplayAttribute.
             var attr = (DisplayAttribute)speed
                 .GetType()
-                .GetMember(speed.ToString())[0]
-                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+                .GetMember(speed.ToString()).FirstOrDefault()
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false).FirstOrDefault();
 
             return attr == null ? speed.ToString() : attr.DisplayName;
         }
@@ -208,6 +206,7 @@ namespace onyx_dotnet_api
                     _device.SendAck();
 
                     status = _device.WaitResponse(out var byteMessage, out var messageLength);
+                    if (!status.IsSuccess()) return status;
 
                     // The response is a signed length: zero or more is the byte count written, a
                     // negative value is a Status code.
@@ -266,8 +265,10 @@ namespace onyx_dotnet_api
                         var bytesToRead = length - bytesRead < 2048 ? length - bytesRead : 2048;
                         status = MasterRead((uint)bytesToRead, out var byteList, out var messageLength);
                         if (!status.IsSuccess()) return status;
-                        // Copies only messageLength bytes; if the device returns 0 bytes the loop
-                        // repeats forever.
+                        // Copies at most the bytes asked for; a pass that returns no bytes ends the
+                        // read short.
+                        if (messageLength == 0) break;
+                        messageLength = Math.Min(messageLength, bytesToRead);
                         Array.Copy(byteList, 0, dataIn, bytesRead, messageLength);
                         bytesRead += messageLength;
                     }
@@ -400,8 +401,8 @@ namespace onyx_dotnet_api
 
 
                      status = _device.SendCommandHeader(Commands.I2C_MASTER_WRITE_READ_COMMAND, writeLen, payload);
-                     // The header status is overwritten by the data send, so only a data-send
-                     // failure stops the command.
+                     if (!status.IsSuccess()) return status;
+
                      status = _device.SendDataPacket(transmitData.Take((int)writeLen).ToArray());
                      return status;
                  });
@@ -593,9 +594,10 @@ namespace onyx_dotnet_api
                     _device.SendAck();
 
                     status = _device.WaitResponse(out var byteMessage, out var messageLength);
+                    if (!status.IsSuccess()) return status;
 
-                    // Decoded even when the wait failed; a negative length replaces status with
-                    // that error code, otherwise it is the count stored.
+                    // A negative length replaces status with that error code, otherwise it is the
+                    // count stored.
                     var response = BitFieldConverters.FromBytes<MessageLength>(byteMessage);
                     if (response.Length < 0)
                     {

@@ -1,5 +1,6 @@
 using onyx_dotnet_api.Helpers;
 using FTD2XX_NET;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using onyx_dotnet_api.Attributes;
 
@@ -14,8 +15,8 @@ namespace onyx_dotnet_api
         {
             var attr = (DisplayAttribute)speed
                 .GetType()
-                .GetMember(speed.ToString())[0]
-                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+                .GetMember(speed.ToString()).FirstOrDefault()
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false).FirstOrDefault();
 
             return attr == null ? speed.ToString() : attr.DisplayName;
         }
@@ -29,13 +30,13 @@ namespace onyx_dotnet_api
             var (polarity, phase) = spiMode;
             var polarityAttr = (DisplayAttribute)polarity
                 .GetType()
-                .GetMember(polarity.ToString())[0]
-                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+                .GetMember(polarity.ToString()).FirstOrDefault()
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false).FirstOrDefault();
 
             var phaseAttr = (DisplayAttribute)phase
                 .GetType()
-                .GetMember(phase.ToString())[0]
-                ?.GetCustomAttributes(typeof(DisplayAttribute), false)[0];
+                .GetMember(phase.ToString()).FirstOrDefault()
+                ?.GetCustomAttributes(typeof(DisplayAttribute), false).FirstOrDefault();
 
             return $"Polarity: {polarityAttr?.DisplayName}, Phase: {phaseAttr?.DisplayName}";
         }

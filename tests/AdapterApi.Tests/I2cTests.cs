@@ -88,6 +88,8 @@ namespace AdapterApi.Tests
         public void MasterWrite_WithNoSlaveAtTheAddress_IsNotAcknowledged()
         {
             Assert.Equal(Status.ONYX_ACKNOWLEDGE_ERROR, _master.MasterWrite(0x10, new byte[] { 1 }, 1, out _));
+            Assert.Equal(Status.ONYX_OK, _master.MasterRead(0x10, 5000, out _, out var readCount));
+            Assert.Equal(0, readCount);
 
             Assert.Equal(Status.ONYX_OK, _slave.SlaveDisable());
             Assert.Equal(Status.ONYX_ACKNOWLEDGE_ERROR, _master.MasterWrite(Address, new byte[] { 1 }, 1, out _));
@@ -114,6 +116,7 @@ namespace AdapterApi.Tests
             Assert.Equal("100 kHz", I2C_Speed.I2C_Speed_100kHz.GetDisplayName());
             Assert.Equal("400 kHz", I2C_Speed.I2C_Speed_400kHz.GetDisplayName());
             Assert.Equal("1 MHz", I2C_Speed.I2C_Speed_1MHz.GetDisplayName());
+            Assert.Equal("250000", ((I2C_Speed)250000).GetDisplayName());
         }
     }
 }
