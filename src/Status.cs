@@ -2,7 +2,7 @@ namespace onyx_dotnet_api
 {
     /// <summary>
     /// Device replies (StatusResponse, or a negative MessageLength) are cast straight into this
-    /// enum. Numbering jumps from 9 to 16, so codes 10 to 15 have no member.
+    /// enum. Driver code 6 and codes 11 to 15 have no member.
     /// </summary>
     public enum Status
     {
@@ -22,7 +22,7 @@ namespace onyx_dotnet_api
         ONYX_NOT_OPENED,
         ONYX_IO_ERROR,
         ONYX_INSUFFICIENT_RESOURCES,
-        ONYX_INVALID_BAUD_RATE,
+        ONYX_INVALID_BAUD_RATE = 7,
         ONYX_NOT_OPENED_FOR_ERASE,
         ONYX_NOT_OPENED_FOR_WRITE,
         ONYX_FAILED_TO_WRITE,
