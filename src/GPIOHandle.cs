@@ -38,7 +38,7 @@ namespace onyx_dotnet_api
 
                 // On timeout the task is not cancelled and may still finish sending after
                 // ONYX_TIMEOUT has been returned.
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     // The ack is sent only after the whole command went out successfully; a failed
@@ -77,7 +77,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();
@@ -112,7 +112,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();
@@ -153,7 +153,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();

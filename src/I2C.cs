@@ -61,7 +61,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();
@@ -91,7 +91,7 @@ namespace onyx_dotnet_api
           * @retval Returns the status of the command
           */
         public Status MasterWrite(byte slaveAddress, byte[] data, int numberOfBytesToWrite, out int numberOfBytesWritten,
-            bool repeatedStart = false, int timeoutMs = 5000)
+            bool repeatedStart = false, int timeoutMs = Timeouts.WriteReadTimeout)
         {
             // Shared with the local MasterWrite below, which overwrites it on every chunk.
             var status = Status.ONYX_OK;
@@ -239,7 +239,7 @@ namespace onyx_dotnet_api
           * @retval Returns the status of the command
           */
         public Status MasterRead(byte slaveAddress, int length, out byte[] dataIn, out int numberOfBytesRead,
-            bool repeatedStart = false, int timeoutMs = 5000)
+            bool repeatedStart = false, int timeoutMs = Timeouts.WriteReadTimeout)
         {
             var status = Status.ONYX_OK;
             // dataIn is allocated before validation, so with length 0 the caller gets an empty
@@ -341,7 +341,7 @@ namespace onyx_dotnet_api
           * @retval Returns the status of the command
           */
         public Status MasterWriteRead(byte slaveAddress, int numberOfBytesToWrite, byte[] writeData,
-            out int numberOfBytesWritten, out byte[] dataIn, int readLength, bool repeatedStart = false, int timeoutMs = 5000)
+            out int numberOfBytesWritten, out byte[] dataIn, int readLength, bool repeatedStart = false, int timeoutMs = Timeouts.WriteReadTimeout)
         {
             // Over-long requests throw here, before the null and empty checks, which return a
             // status instead.
@@ -450,7 +450,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();
@@ -482,7 +482,7 @@ namespace onyx_dotnet_api
                     return status;
                 });
 
-                if (t.Wait(5000))
+                if (t.Wait(Timeouts.SetConfigurationTimeout))
                 {
                     if (!t.Result.IsSuccess()) return t.Result;
                     _device.SendAck();
@@ -508,7 +508,7 @@ namespace onyx_dotnet_api
           * @param[in] Int timeoutMs: Determines the timeout for waiting for the USB response after sending the command (default 5000ms)
           * @retval Returns the status of the command
           */
-        public Status SlaveRead(byte slaveAddress, int length, out byte[] dataIn, out uint numberOfBytesRead, int timeoutMs = 5000)
+        public Status SlaveRead(byte slaveAddress, int length, out byte[] dataIn, out uint numberOfBytesRead, int timeoutMs = Timeouts.WaitResponseTimeout)
         {
             Status status = Status.ONYX_OK;
 
@@ -556,7 +556,7 @@ namespace onyx_dotnet_api
           * @param[in] Int timeoutMs: Determines the timeout for waiting for the USB response after sending the command (default 5000ms)
           * @retval Returns the status of the command
           */
-        public Status SlaveSetResponse(byte[] data, out uint numberOfBytesSet, int timeoutMs = 5000)
+        public Status SlaveSetResponse(byte[] data, out uint numberOfBytesSet, int timeoutMs = Timeouts.SetConfigurationTimeout)
         {
             Status status = Status.ONYX_OK;
             numberOfBytesSet = 0;
@@ -620,7 +620,7 @@ namespace onyx_dotnet_api
           * @param[in] Int timeoutMs: Determines the timeout for waiting for the USB response after sending the command (default 5000ms)
           * @retval Returns the status of the command
           */
-        public Status SlaveWriteStats(out int writeStatistics, int timeoutMs = 5000)
+        public Status SlaveWriteStats(out int writeStatistics, int timeoutMs = Timeouts.WaitResponseTimeout)
         {
             lock (Device.CommandLock)
             {
