@@ -349,7 +349,7 @@ namespace onyx_dotnet_api
                 throw new ArgumentException("Number of bytes to write or read from cannot be larger than 2048 bytes");
 
             var status = Status.ONYX_OK;
-            dataIn = System.Array.Empty<byte>();
+            dataIn = Array.Empty<byte>();
             numberOfBytesWritten = 0;
 
             if (writeData == null)

@@ -221,7 +221,7 @@ namespace onyx_dotnet_api
 
             if (dataOut == null)
                 return Status.ONYX_NULL_OBJECT;
-            if (dataOut != null && dataOut.Length == 0)
+            if (dataOut.Length == 0)
                 return Status.ONYX_INVALID_ARGS;
             lock (Device.CommandLock)
             {
@@ -406,7 +406,7 @@ namespace onyx_dotnet_api
                 if (task.Wait(timeoutMs))
                 {
                     if (task.Result != Status.ONYX_OK)
-                        return (Status) task.Result;
+                        return task.Result;
 
                     _device.SendAck();
                     status = _device.WaitResponse(out var readData, out uint _);

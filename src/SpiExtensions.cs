@@ -1,7 +1,4 @@
-using onyx_dotnet_api.Helpers;
-using FTD2XX_NET;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using onyx_dotnet_api.Attributes;
 
 namespace onyx_dotnet_api
