@@ -143,7 +143,7 @@ namespace onyx_dotnet_api
                     // sent as its own write command, e.g. 5000 bytes go as 2048, 2048 and 904.
                     var bytes = _device.SplitArray(data, 2048u);
 
-                    var numberOfTimesSent = 0; //Initial value
+                    var bytesSent = 0; //Initial value
 
                     foreach (var tx in bytes)
                     {
@@ -152,16 +152,16 @@ namespace onyx_dotnet_api
                         status = MasterWrite(slaveAddress, tx, tx.Length, out packetLength);
                         if (!status.IsSuccess()) return status;
 
-                        numberOfTimesSent += packetLength;
+                        bytesSent += packetLength;
                         // Stops once the device reports at least the requested total, even if
                         // chunks remain.
-                        if (numberOfBytesToWrite <= numberOfTimesSent)
+                        if (numberOfBytesToWrite <= bytesSent)
                         {
                             break;
                         }
                     }
 
-                    numberOfBytesWritten = numberOfTimesSent;
+                    numberOfBytesWritten = bytesSent;
                     return status;
                 }
 
@@ -416,10 +416,10 @@ namespace onyx_dotnet_api
 
                     _device.SendAck();
 
-                    status = _device.WaitResponse(out readData, out var byteSequence, out var responseData);
+                    status = _device.WaitResponse(out readData, out var messageLength, out var responseData);
                     if (!status.IsSuccess()) return status;
 
-                    numberOfBytesProcessed = (int)byteSequence;
+                    numberOfBytesProcessed = (int)messageLength;
                     // Bytes 0 and 1 of the response hold the written count little-endian, e.g.
                     // 0x10, 0x02 gives 528.
                     writtenBytes = (responseData[1] << 8) | responseData[0];

@@ -194,7 +194,7 @@ namespace onyx_dotnet_api
 
                 var task = Task.Run(() =>
                 {
-                    status = _device.SendCommandHeader(Commands.SPI_MASTER_EXHANGE_COMMAND, len, slaveNum);
+                    status = _device.SendCommandHeader(Commands.SPI_MASTER_EXCHANGE_COMMAND, len, slaveNum);
                     if (status != Status.ONYX_OK)
                         return status;
 
